@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
-using KNmRcondBD;
 using Xunit;
 
 namespace KNmRcond.Tests
