@@ -255,13 +255,13 @@ namespace KNmRcondBD
             {
                 p_data_out = 0;
                 p_txtError = ce.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException te)
             {
                 p_data_out = 0;
                 p_txtError = te.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {

@@ -114,11 +114,14 @@ namespace KNmRcond.Tests
         public void EjecutarSQL_TrasReiniciarElServidor_ReconectaYHaceLogin()
         {
             var cliente = Conectado();
+            var otro = Conectado();
             Sql(cliente, "CREATE TABLE reco (id INTEGER)");
             Sql(cliente, "INSERT INTO reco VALUES (7)");
             servidor.Detener();
             servidor.Iniciar();
             Assert.Equal(new object[] { "7" }, Sql(cliente, "SELECT id FROM reco"));
+            // Un login que pierde la conexion es un error
+            Assert.Equal(1, otro.ProgramLogin(new object[] { "ana", "clave" }, out datos, out error));
         }
 
         [Fact]
