@@ -2,6 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using Midas;
 using System.ServiceModel;
+using System.Diagnostics;
 
 namespace KNmRcondBD
 {
@@ -28,6 +29,7 @@ namespace KNmRcondBD
         #region IAppServer Members
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
+            var inicio = Stopwatch.StartNew();
             try
             {
                 var result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -45,6 +47,9 @@ namespace KNmRcondBD
             }
             catch (TimeoutException te)
             {
+                // Vencido el tiempo de la operacion el servidor pudo haberla aplicado: no se reenvia
+                if (inicio.Elapsed >= ((IContextChannel)com).OperationTimeout)
+                    throw new COMException((te.GetType().FullName + Message));
                 InicializaServer();
                 var result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return (result == null) ? DBNull.Value : result;
@@ -471,6 +476,7 @@ namespace KNmRcondBD
         /// <returns></returns>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
+            var inicio = Stopwatch.StartNew();
             try
             {
                 object[] Parametros = (object[])pDataIN;
@@ -494,6 +500,9 @@ namespace KNmRcondBD
             }
             catch (TimeoutException te)
             {
+                // Vencido el tiempo de la operacion el servidor pudo haberla ejecutado: no se reenvia
+                if (inicio.Elapsed >= ((IContextChannel)com).OperationTimeout)
+                    throw new COMException((te.GetType().FullName + "  " + this.Message));
                 InicializaServer();
                 object[] Parametros = (object[])pDataIN;
                 object[] ParametroR;
