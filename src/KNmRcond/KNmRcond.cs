@@ -19,8 +19,8 @@ namespace KNmRcondBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_servidor;
+        string g_puerto;
 
         public KNmRcond()
         {
@@ -519,7 +519,7 @@ namespace KNmRcondBD
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             int intR = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
             if (intR == 1)
             {
@@ -527,11 +527,11 @@ namespace KNmRcondBD
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            KactusDiscovery.ServiceWrapper<ServiceReference.IKNmRcondWCF> Client = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmRcondWCF>(valueA, valueB);
+            g_servidor = pStServidor;
+            g_puerto = pStPuerto;
+            KactusDiscovery.ServiceWrapper<ServiceReference.IKNmRcondWCF> Client = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmRcondWCF>(pStServidor, pStPuerto);
             com = Client.Channel;
         }
 
@@ -564,7 +564,7 @@ namespace KNmRcondBD
         /// <summary>
         /// Establece la comunicacion con el servidor
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStPuerto);
 
         /// <summary>
         /// Este procedimiento realiza el login del programa en el servidor

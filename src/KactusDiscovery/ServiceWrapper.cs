@@ -4,18 +4,18 @@ namespace KactusDiscovery
 {
     /// <summary>
     /// Crea el canal WCF (net.tcp, sin seguridad) hacia el servicio T
-    /// publicado en net.tcp://valueA:valueB/{nombre del contrato sin la I inicial}
+    /// publicado en net.tcp://servidor:puerto/{nombre del contrato sin la I inicial}
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        /// <param name="valueA">Nombre del servidor</param>
-        /// <param name="valueB">Puerto</param>
-        public ServiceWrapper(string valueA, string valueB)
+        /// <param name="servidor">Nombre del servidor</param>
+        /// <param name="puerto">Puerto</param>
+        public ServiceWrapper(string servidor, string puerto)
         {
             var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress(string.Format("net.tcp://{0}:{1}/{2}", valueA, valueB, typeof(T).Name.Substring(1))));
+                new EndpointAddress(string.Format("net.tcp://{0}:{1}/{2}", servidor, puerto, typeof(T).Name.Substring(1))));
             Channel = factory.CreateChannel();
         }
     }
