@@ -414,8 +414,7 @@ namespace KNmRcondBD
             try
             {
                 object[] Parametros = (object[])pDataIN;
-                var ret = com.GenerarRMT(Parametros);
-                return ret;
+                return com.GenerarRMT(Parametros);
             }
             catch (FaultException Ex)
             {
@@ -520,8 +519,7 @@ namespace KNmRcondBD
         private void InicializaServer()
         {
             Set_Appserver(g_servidor, g_puerto);
-            int intR = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
-            if (intR == 1)
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
             }
@@ -531,8 +529,7 @@ namespace KNmRcondBD
         {
             g_servidor = pStServidor;
             g_puerto = pStPuerto;
-            KactusDiscovery.ServiceWrapper<ServiceReference.IKNmRcondWCF> Client = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmRcondWCF>(pStServidor, pStPuerto);
-            com = Client.Channel;
+            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmRcondWCF>(pStServidor, pStPuerto).Channel;
         }
 
 	    void OnChannelFaulted(object sender, EventArgs e)
