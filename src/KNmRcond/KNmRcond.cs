@@ -66,7 +66,7 @@ namespace KNmRcondBD
             if (Params is DBNull)
                 Params = "";
             object[] parametros;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 parametros = (object[])Params;
             else
             {
